@@ -462,6 +462,39 @@ namespace Opus.Text
       internal CharNotVowelPredicate()
       {
       }
+      public override bool Invoke(char c)
+      {
+        return !PorterStemmer.isVowel(c);
+      }
+    }
+
+    /// <summary>
+    /// Only the lower-case letters a, e, i, o and u are vowels; 'y' is decided by its position in
+    /// categoriseWord.
+    /// </summary>
+    public static bool isVowel(char c)
+    {
+      return c == 'a' || c == 'e' || c == 'i' || c == 'o' || c == 'u';
+    }
+
+    /// <summary>
+    /// Choice2Of2 holds a vowel and Choice1Of2 any other character.
+    /// </summary>
+    public static FSharpChoice<char, char> categoriseChar(char c)
+    {
+      if (PorterStemmer.isVowel(c)) {
+        return FSharpChoice<char, char>.NewChoice2Of2(c);
+      } else {
+        return FSharpChoice<char, char>.NewChoice1Of2(c);
+      }
+    }
+
+    /// <summary>
+    /// The measure m of a word, as counted by CountVowelConsonantPairs.
+    /// </summary>
+    public static int measureWord(string word)
+    {
+      return PorterStemmer.CountVowelConsonantPairs(PorterStemmer.categoriseWord(word), Letter.EmptyLetter, 0);
     }
 
     internal static FSharpFunc<char, Unit> CategoriseLetterAt(IEnumerable<char> w, FSharpRef<IEnumerable<Letter>> categorised, int i, char isLetter, Unit unitVar)
@@ -886,6 +919,117 @@ namespace Opus.Text
       } else {
         return ApplyTionalAndEnciSuffixes(word, wLen, null);
       }
+    }
+
+    /// <summary>
+    /// Step 1a: "sses" becomes "ss", "ies" becomes "i", "ss" stays and a final "s" is dropped.
+    /// </summary>
+    internal static string RemovePluralSuffix(string word)
+    {
+      int wLen = word.Length;
+      if (word.EndsWith("sses") || word.EndsWith("ies")) {
+        return word.Substring(0, wLen - 2);
+      } else if (word.EndsWith("ss")) {
+        return word;
+      } else if (word.EndsWith("s")) {
+        return word.Substring(0, wLen - 1);
+      } else {
+        return word;
+      }
+    }
+
+    /// <summary>
+    /// Step 1b: "eed" becomes "ee" when m &gt; 0; "ed" and "ing" are dropped when the stem holds a
+    /// vowel, and the stem is then tidied by RestoreEAfterSuffixRemoval.
+    /// </summary>
+    internal static string RemoveEdAndIngSuffixes(string word)
+    {
+      int wLen = word.Length;
+      if (word.EndsWith("eed")) {
+        if (0 < measureWord(word.Substring(0, wLen - 3))) { return word.Substring(0, wLen - 1); }
+        return word;
+      } else if (word.EndsWith("ed") && StringContainsVowel(word.Substring(0, wLen - 2))) {
+        return RestoreEAfterSuffixRemoval(word.Substring(0, wLen - 2));
+      } else if (word.EndsWith("ing") && StringContainsVowel(word.Substring(0, wLen - 3))) {
+        return RestoreEAfterSuffixRemoval(word.Substring(0, wLen - 3));
+      } else {
+        return word;
+      }
+    }
+
+    /// <summary>
+    /// Step 3: each suffix is replaced only when the stem left after removing it has m &gt; 0.
+    /// </summary>
+    internal static string ApplyIcateAndNessSuffixes(string word)
+    {
+      int wLen = word.Length;
+      if (word.EndsWith("icate") && 0 < measureWord(word.Substring(0, wLen - 5))) {
+        return word.Substring(0, wLen - 3);
+      } else if (word.EndsWith("ative") && 0 < measureWord(word.Substring(0, wLen - 5))) {
+        return word.Substring(0, wLen - 5);
+      } else if (word.EndsWith("alize") && 0 < measureWord(word.Substring(0, wLen - 5))) {
+        return word.Substring(0, wLen - 3);
+      } else if (word.EndsWith("iciti") && 0 < measureWord(word.Substring(0, wLen - 5))) {
+        return word.Substring(0, wLen - 3);
+      } else if (word.EndsWith("ical") && 0 < measureWord(word.Substring(0, wLen - 4))) {
+        return word.Substring(0, wLen - 2);
+      } else if (word.EndsWith("ful") && 0 < measureWord(word.Substring(0, wLen - 3))) {
+        return word.Substring(0, wLen - 3);
+      } else if (word.EndsWith("ness") && 0 < measureWord(word.Substring(0, wLen - 4))) {
+        return word.Substring(0, wLen - 4);
+      } else {
+        return word;
+      }
+    }
+
+    /// <summary>
+    /// Step 4's suffixes, in the order they are tried; "ement" comes before "ment" and "ent".
+    /// </summary>
+    internal static readonly string[] ResidualSuffixes = { "al", "ance", "ence", "er", "ic", "able", "ible", "ant", "ement", "ment", "ent", "ion", "ou", "ism", "ate", "iti", "ous", "ive", "ize" };
+
+    /// <summary>
+    /// Step 4: the first suffix that the word ends with is dropped when the stem has m &gt; 1, and
+    /// "ion" only after 's' or 't'. A suffix that matches but fails its test ends the step.
+    /// </summary>
+    internal static string RemoveResidualSuffix(string word)
+    {
+      foreach (string suffix in ResidualSuffixes) {
+        if (word.EndsWith(suffix)) {
+          string stem = word.Substring(0, word.Length - suffix.Length);
+          bool ionAfterSOrT = suffix != "ion" || stem.EndsWith("s") || stem.EndsWith("t");
+          if (ionAfterSOrT && 1 < measureWord(stem)) { return stem; }
+          return word;
+        }
+      }
+      return word;
+    }
+
+    /// <summary>
+    /// Step 5: a final 'e' is dropped when m &gt; 1, or when m = 1 and the stem does not end
+    /// consonant-vowel-consonant; then a final "ll" becomes "l" when m &gt; 1.
+    /// </summary>
+    internal static string TidyUpEnding(string word)
+    {
+      if (word.EndsWith("e")) {
+        string stem = word.Substring(0, word.Length - 1);
+        int m = measureWord(stem);
+        if (1 < m || (m == 1 && !EndsWithCvc(stem))) { word = stem; }
+      }
+      if (word.EndsWith("ll") && 1 < measureWord(word)) {
+        return word.Substring(0, word.Length - 1);
+      } else {
+        return word;
+      }
+    }
+
+    /// <summary>
+    /// Runs the steps in order: 1a, 1b, 1c, 2, 3, 4 and 5.
+    /// </summary>
+    public static string processUsingSteps(string word)
+    {
+      string step1 = ReplaceTerminalYWithI(RemoveEdAndIngSuffixes(RemovePluralSuffix(word)));
+      string step3 = ApplyIcateAndNessSuffixes(ApplyAtionalSuffix(step1));
+      return TidyUpEnding(RemoveResidualSuffix(step3));
     }
 
     /// <summary>
