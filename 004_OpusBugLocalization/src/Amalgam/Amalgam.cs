@@ -24,6 +24,33 @@ namespace Opus.BugLocalization.Amalgam
 
         internal IEnumerable<string> FileList;
 
+        public Commit(string sha, System.DateTime time, string message, IEnumerable<string> files)
+        {
+            this.ShaValue = sha;
+            this.TimeValue = time;
+            this.MessageText = message;
+            this.FileList = files;
+        }
+
+        public bool HasFileInfo
+        {
+            get
+            {
+                return this.FileList != null && Enumerable.Any<string>(this.FileList);
+            }
+        }
+
+        /// <summary>
+        /// The first seven characters of the SHA; a shorter SHA throws.
+        /// </summary>
+        public string ShortId
+        {
+            get
+            {
+                return this.ShaValue.Substring(0, 7);
+            }
+        }
+
         public string Sha
         {
             get
@@ -98,6 +125,25 @@ namespace Opus.BugLocalization.Amalgam
         internal IDocument DescriptionDocument;
 
         internal IEnumerable<string> FixedFileList;
+
+        /// <summary>
+        /// allTerms holds the summary's and the description's counts added together.
+        /// </summary>
+        public BugReport(int id, System.DateTime fixedAt, System.DateTime openedAt, string summary, IDictionary<string, int> summaryTerms, string description, IDictionary<string, int> descriptionTerms, IEnumerable<string> fixedFiles)
+        {
+            this.ReportId = id;
+            this.FixedAt = fixedAt;
+            this.OpenedAt = openedAt;
+            this.SummaryText = summary;
+            this.SummaryDocument = new Document("#" + id + "#Summary", summaryTerms);
+            this.DescriptionText = description;
+            this.DescriptionDocument = new Document("#" + id + "#Description", descriptionTerms);
+            this.FixedFileList = fixedFiles;
+            Dictionary<string, int> allTermCounts = new Dictionary<string, int>();
+            SeqModule.Iterate<KeyValuePair<string, int>>(new TermAggregation.TermCountAccumulator(allTermCounts), summaryTerms);
+            SeqModule.Iterate<KeyValuePair<string, int>>(new TermAggregation.TermCountAccumulator(allTermCounts), descriptionTerms);
+            this.allTerms = new Document("#" + id + "#AllTerms", allTermCounts);
+        }
 
         public int Id
         {
@@ -208,6 +254,23 @@ namespace Opus.BugLocalization.Amalgam
         internal IDocument CommentDocument;
 
         internal IDocument StringLiteralDocument;
+
+        public SourceFile(string path, IDictionary<string, int> classNames, IDictionary<string, int> enumNames, IDictionary<string, int> fieldNames, IDictionary<string, int> interfaceNames, IDictionary<string, int> methodNames, IDictionary<string, int> namespaceNames, IDictionary<string, int> parameterNames, IDictionary<string, int> propertyNames, IDictionary<string, int> structNames, IDictionary<string, int> variableNames, IDictionary<string, int> comments, IDictionary<string, int> stringLiterals)
+        {
+            this.FilePath = path;
+            this.ClassNameDocument = new Document(path + "#ClassNames", classNames);
+            this.EnumNameDocument = new Document(path + "#EnumNames", enumNames);
+            this.FieldNameDocument = new Document(path + "#FieldNames", fieldNames);
+            this.InterfaceNameDocument = new Document(path + "#InterfaceNames", interfaceNames);
+            this.MethodNameDocument = new Document(path + "#MethodNames", methodNames);
+            this.NamespaceNameDocument = new Document(path + "#NamespaceNames", namespaceNames);
+            this.ParameterNameDocument = new Document(path + "#ParameterNames", parameterNames);
+            this.PropertyNameDocument = new Document(path + "#PropertyNames", propertyNames);
+            this.StructNameDocument = new Document(path + "#StructNames", structNames);
+            this.VariableNameDocument = new Document(path + "#VariableNames", variableNames);
+            this.CommentDocument = new Document(path + "#Comments", comments);
+            this.StringLiteralDocument = new Document(path + "#StringLiterals", stringLiterals);
+        }
 
         public string Path
         {
@@ -1002,6 +1065,22 @@ namespace Opus.BugLocalization.Amalgam
             // zero fixed files the result is positive infinity, or NaN when the similarity is also
             // 0.
             return corpus.Similarity(all_terms, query) / Enumerable.Count<string>(otherBug.FixedFileList);
+        }
+
+        /// <summary>
+        /// Sums scoreRForBugs over the reports opened before the bug whose fix modified the file;
+        /// the corpus holds the terms of every report opened before the bug.
+        /// </summary>
+        public static double scoreR(SourceFile file, BugReport bug, IEnumerable<BugReport> reports)
+        {
+            IEnumerable<BugReport> olderReports = Enumerable.Where<BugReport>(reports, new Func<BugReport, bool>(new SimilarReport.OlderThanPredicate(bug).Invoke));
+            IEnumerable<BugReport> fixingReports = Enumerable.Where<BugReport>(olderReports, new Func<BugReport, bool>(new SimilarReport.ModifiesFilePredicate(file).Invoke));
+            if (!Enumerable.Any<BugReport>(fixingReports))
+            {
+                return 0.0;
+            }
+            ICorpus corpus = new Corpus(SeqModule.Map<BugReport, IDocument>(new SimilarReport.AllTermsSelector(), olderReports));
+            return Enumerable.Sum<BugReport>(fixingReports, other => SimilarReport.scoreRForBugs(bug.allTerms, other, corpus));
         }
 
         [Serializable]

@@ -27,5 +27,9 @@ namespace Opus.BugLocalization.Amalgam
         /// 4095 sets all twelve construct bits.
         /// </summary>
         All = 4095,
+        /// <summary>
+        /// 3581 sets every construct bit but Comments and StringLiterals.
+        /// </summary>
+        DeclarationOnly = 3581,
     }
 }

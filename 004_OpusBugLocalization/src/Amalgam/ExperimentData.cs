@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Opus.BugLocalization.Functions;
@@ -28,6 +30,9 @@ namespace Opus.BugLocalization.Amalgam
         StringLiterals = 10,
         StructNames = 11,
         VariableNames = 12,
+        All = Complete,
+        Separate = 300,
+        Expanded = 400,
     }
 
     [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
@@ -39,5 +44,28 @@ namespace Opus.BugLocalization.Amalgam
         /// Weights for the parts produced by documentSplitter.
         /// </summary>
         internal FSharpList<double> partWeights;
+
+        /// <summary>
+        /// An empty list of part weights gives every part the weight 1.0.
+        /// </summary>
+        public StructureComponent(IEnumerable<SourceFile> files, ConstructType constructs, bool mixedMode, IList<double> partWeights)
+        {
+            this.documentSplitter = new DocumentSplitter { selectedConstructs = constructs, isMixedMode = mixedMode };
+            IEnumerable<IDocument> parts = SeqModule.Fold<SourceFile, IEnumerable<IDocument>>(new SequenceClosures.AppendPartsFunction { @this = this }, SeqModule.Empty<IDocument>(), files);
+            this.corpus = new Corpus(parts);
+            this.partWeights = partWeights.Count == 0
+                ? ListModule.OfSeq<double>(new SequenceClosures.RangeWeightSequence(0, null, 0, 0.0))
+                : ListModule.OfSeq<double>(partWeights);
+        }
+
+        /// <summary>
+        /// Each part of the file, paired with its weight by position, adds weight × (its similarity
+        /// to the bug's summary + its similarity to the bug's description).
+        /// </summary>
+        public double scoreFor(SourceFile file, BugReport bug)
+        {
+            IEnumerable<Tuple<IDocument, double>> weightedParts = SeqModule.Zip<IDocument, double>(this.documentSplitter.partsFromFile(file), this.partWeights);
+            return Enumerable.Sum<Tuple<IDocument, double>>(weightedParts, p => p.Item2 * (this.corpus.Similarity(p.Item1, bug.SummaryTerms) + this.corpus.Similarity(p.Item1, bug.DescriptionTerms)));
+        }
     }
 }

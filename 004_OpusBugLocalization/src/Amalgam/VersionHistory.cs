@@ -1,6 +1,7 @@
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace Opus.BugLocalization.Amalgam
@@ -32,6 +33,47 @@ namespace Opus.BugLocalization.Amalgam
             internal PathNormalizer()
             {
             }
+
+            public override string Invoke(string path)
+            {
+                return path.ToLower();
+            }
+        }
+
+        /// <summary>
+        /// A commit fixes a bug when its message holds "fix" or "bug", in any case.
+        /// </summary>
+        internal static bool isBugFixingCommit(Commit commit)
+        {
+            string message = commit.MessageText.ToLower();
+            return message.Contains("fix") || message.Contains("bug");
+        }
+
+        /// <summary>
+        /// Sums scoreHForCommit over the bug-fixing commits that touch the file, made no later than
+        /// the report was opened and, when k &gt; 0, no earlier than k days before it. When k &lt;= 0
+        /// every earlier commit counts, and k becomes the days from the earliest commit to the
+        /// report's opening. 0 when no commit counts.
+        /// </summary>
+        public static double scoreH(string filePath, BugReport bug, int k, IEnumerable<Commit> commits)
+        {
+            IEnumerable<Commit> fixes = Enumerable.Where(commits, new Func<Commit, bool>(new BugFixFilter().Invoke));
+            IEnumerable<Commit> touching = Enumerable.Where(fixes, new Func<Commit, bool>(new TouchesFileFilter(filePath).Invoke));
+            IEnumerable<Commit> counted = Enumerable.Where(touching, new Func<Commit, bool>(new BeforeReportFilter(bug).Invoke));
+            double days = k;
+            if (k > 0)
+            {
+                counted = Enumerable.Where(counted, new Func<Commit, bool>(new MinimumTimeFilter(bug.OpenedAt.AddDays(-k)).Invoke));
+            }
+            if (!Enumerable.Any(counted))
+            {
+                return 0.0;
+            }
+            if (k <= 0)
+            {
+                days = (bug.OpenedAt - Enumerable.Min(commits, new Func<Commit, DateTime>(new CommitTimeSelector().Invoke))).TotalDays;
+            }
+            return Enumerable.Sum(counted, c => scoreHForCommit(c, bug, days));
         }
 
         [Serializable]
