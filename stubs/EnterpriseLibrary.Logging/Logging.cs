@@ -16,8 +16,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
     public class LogEntry
     {
         public string Message { get; set; }
-        public string Category { get; set; }
-        public int Priority { get; set; }
         public int EventId { get; set; }
         public TraceEventType Severity { get; set; }
         public DateTime TimeStamp { get; set; }
@@ -89,7 +87,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
             {
                 return;
             }
-            var entry = new LogEntry { Message = message.ToString(), Category = category, Priority = priority, EventId = eventId, Severity = severity, TimeStamp = DateTime.Now };
+            var entry = new LogEntry { Message = message.ToString(), EventId = eventId, Severity = severity, TimeStamp = DateTime.UtcNow };
             foreach (var listener in source.Listeners)
             {
                 listener.TraceData(null, category, severity, eventId, entry);

@@ -7,6 +7,9 @@ namespace Amalgam.Tests
 {
     public class TextTests
     {
+        // The stems that the issue lists, then one pair for each rule of steps 1b, 3, 4 and 5:
+        // "eed" only when m > 0, the e restored after "ed", "ion" only after t, "ement" before
+        // "ment", a final e kept after an m = 1 CVC stem, a final "ll" made single.
         [Theory]
         [InlineData("caresses", "caress")]
         [InlineData("ponies", "poni")]
@@ -14,20 +17,6 @@ namespace Amalgam.Tests
         [InlineData("relational", "relat")]
         [InlineData("generalizations", "gener")]
         [InlineData("happy", "happi")]
-        public void PorterStemGivesTheStem(string word, string stem)
-        {
-            Assert.Equal(stem, PorterStemmer.porterStem(word).Value);
-        }
-
-        [Fact]
-        public void PorterStemOfAnEmptyStringIsNone()
-        {
-            Assert.Null(PorterStemmer.porterStem(""));
-        }
-
-        // Each pair goes through another rule of steps 1b, 3, 4 and 5: "eed" only when m > 0, the
-        // e restored after "ed", "ion" only after t, "ement" tried first, e kept after m = 1 CVC.
-        [Theory]
         [InlineData("agreed", "agre")]
         [InlineData("feed", "feed")]
         [InlineData("conflated", "conflat")]
@@ -38,9 +27,15 @@ namespace Amalgam.Tests
         [InlineData("controlling", "control")]
         [InlineData("rate", "rate")]
         [InlineData("cease", "ceas")]
-        public void PorterStemFollowsEachStepsRule(string word, string stem)
+        public void PorterStemGivesTheStem(string word, string stem)
         {
             Assert.Equal(stem, PorterStemmer.porterStem(word).Value);
+        }
+
+        [Fact]
+        public void PorterStemOfAnEmptyStringIsNone()
+        {
+            Assert.Null(PorterStemmer.porterStem(""));
         }
 
         private static Document Doc(string name, params string[] terms)

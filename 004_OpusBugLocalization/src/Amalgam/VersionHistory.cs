@@ -60,7 +60,6 @@ namespace Opus.BugLocalization.Amalgam
             IEnumerable<Commit> fixes = Enumerable.Where(commits, new Func<Commit, bool>(new BugFixFilter().Invoke));
             IEnumerable<Commit> touching = Enumerable.Where(fixes, new Func<Commit, bool>(new TouchesFileFilter(filePath).Invoke));
             IEnumerable<Commit> counted = Enumerable.Where(touching, new Func<Commit, bool>(new BeforeReportFilter(bug).Invoke));
-            double days = k;
             if (k > 0)
             {
                 counted = Enumerable.Where(counted, new Func<Commit, bool>(new MinimumTimeFilter(bug.OpenedAt.AddDays(-k)).Invoke));
@@ -69,10 +68,7 @@ namespace Opus.BugLocalization.Amalgam
             {
                 return 0.0;
             }
-            if (k <= 0)
-            {
-                days = (bug.OpenedAt - Enumerable.Min(commits, new Func<Commit, DateTime>(new CommitTimeSelector().Invoke))).TotalDays;
-            }
+            double days = k > 0 ? k : (bug.OpenedAt - Enumerable.Min(commits, new Func<Commit, DateTime>(new CommitTimeSelector().Invoke))).TotalDays;
             return Enumerable.Sum(counted, c => scoreHForCommit(c, bug, days));
         }
 
