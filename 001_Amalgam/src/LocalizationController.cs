@@ -325,7 +325,8 @@ namespace Amalgam
 
         /// <summary>
         /// Takes the text after the last '/' and drops the last extension, so "src/Core/Parser.cs"
-        /// gives "Parser". Only '/' counts as a separator. A name with no dot is kept to the end.
+        /// gives "Parser". Only '/' counts as a separator. A name with no dot is kept to the end,
+        /// even when a folder's name has one.
         /// </summary>
         private static string ExtractFileNameFrom(string path)
         {
@@ -334,7 +335,7 @@ namespace Amalgam
 
             var lastDot = path.LastIndexOf(".");
 
-            var fileNameLength = (lastDot == -1 ? path.Length : lastDot) - fileNameStart;
+            var fileNameLength = (lastDot < fileNameStart ? path.Length : lastDot) - fileNameStart;
 
             return path.Substring(fileNameStart, fileNameLength);
         }

@@ -1,8 +1,10 @@
 using Amalgam.Evaluation;
+using Opus.BugLocalization.Amalgam;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace Amalgam.Tests
@@ -15,7 +17,9 @@ namespace Amalgam.Tests
         /// Runs the program's start on the example data in a folder of its own, and gives the rows
         /// of results.csv by bug number, each as its columns.
         /// </summary>
-        private static Dictionary<string, string[]> Run(params string[] options)
+        private static Dictionary<string, string[]> Run(params string[] options) => RunWith(Example("commits.json"), options);
+
+        private static Dictionary<string, string[]> RunWith(string commitsFile, params string[] options)
         {
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
@@ -23,7 +27,7 @@ namespace Amalgam.Tests
             Environment.CurrentDirectory = folder;
             try
             {
-                var args = new[] { Example("commits.json"), Example("issues.json"), Example("preprocessed_issues.xml"), Example("source"), "results.csv" };
+                var args = new[] { commitsFile, Example("issues.json"), Example("preprocessed_issues.xml"), Example("source"), "results.csv" };
                 Assert.Equal(0, Program.Main(args.Concat(options).ToArray()));
                 Assert.Single(Directory.GetFiles(folder, "Amalgam_*_Short.log"));
                 Assert.Single(Directory.GetFiles(folder, "Amalgam_*_Complete.log"));
@@ -70,6 +74,19 @@ namespace Amalgam.Tests
         }
 
         [Fact]
+        public void ExcludeLocalizedReadsAFileNameWithNoDotInAFolderWithOne()
+        {
+            // Bug 2's fix also changes "docs.v2/Precedence", and bug 2's summary names "precedence".
+            var commits = JsonNode.Parse(File.ReadAllText(Example("commits.json"))).AsArray();
+            commits.Single(c => (string)c["sha"] == "69d88462514cbc2613267b2daac29f09d29c38b9")["files"].AsArray()
+                .Add(new JsonObject { ["sha"] = new string('1', 40), ["filename"] = "docs.v2/Precedence" });
+            var commitsFile = Path.GetTempFileName();
+            File.WriteAllText(commitsFile, commits.ToJsonString());
+
+            Assert.Equal(new[] { "1", "3", "Total", "%" }, RunWith(commitsFile).Keys);
+        }
+
+        [Fact]
         public void IncludeTestFilesRanksTheTestFileToo()
         {
             var rows = Run("-t");
@@ -106,6 +123,20 @@ namespace Amalgam.Tests
             Assert.Equal((1.0 + 2.0 / 3) / 2, MapCalculator.CalculateMAP(fixedFiles, ranking), 12);
             Assert.Equal(1.0, MapCalculator.CalculateMAP(fixedFiles, new List<string> { "c.cs" }));
             Assert.Throws<ArgumentException>(() => MapCalculator.CalculateMAP(new HashSet<string>(), ranking));
+        }
+
+        [Fact]
+        public void EvaluationGivesAFixWithNoCSharpFileNoHitAndQuotesTheSummary()
+        {
+            var empty = new Dictionary<string, int>();
+            var bug = new BugReport(7, DateTime.Now, DateTime.Now, "Typo in \"README\"", empty, "", empty, new[] { "README.md" });
+            var parser = new SourceFile("src/Parser.cs", empty, empty, empty, empty, empty, empty, empty, empty, empty, empty, empty, empty);
+            var results = new Evaluator().Evaluate(new[] { new BugResults(bug) { Normalized = { [parser] = new ComponentScores { finalScore = 1 } } } });
+
+            Assert.Equal(0.0, results.Single().MAP);
+            var csv = Path.GetTempFileName();
+            new EvaluationExporter().SaveToCsvFile(csv, results);
+            Assert.Contains(";\"Typo in \"\"README\"\"\";\"README.md\" ;\"src/Parser.cs\" ;False;False;False;0.000", File.ReadAllLines(csv)[1]);
         }
     }
 }

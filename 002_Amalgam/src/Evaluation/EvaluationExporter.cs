@@ -18,7 +18,7 @@ namespace Amalgam.Evaluation
 						"{0};{1};{2};{3};{4};{5};{6};{7};{8:F3}",
 						result.BugNumber,
 						result.BugOpenDate,
-						String.Format("\"{0}\"", result.BugSummary),
+						String.Format("\"{0}\"", result.BugSummary?.Replace("\"", "\"\"")),
 						result.BugFiles,
 						result.AmalgamFiles,
 						result.HitAt1,

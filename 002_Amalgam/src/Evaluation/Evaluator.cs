@@ -92,6 +92,11 @@ namespace Amalgam.Evaluation
 				.Take(10)
 				.Select(s => s.Key.UnixPath.ToLower())
 				.ToList();
+			// A fix that changed no .cs file leaves nothing in the ranking to find.
+			if (fixedList.Count == 0)
+			{
+				return 0;
+			}
 			return MapCalculator.CalculateMAP(fixedList, fileList);
 		}
 	}
