@@ -17,6 +17,7 @@ namespace Opus.Logging
         private const int DEFAULT_PRIORITY = -1;
 
         private static Logger logInstance;
+        private static readonly object instanceLock = new object();
         private int eventId;
 
         private readonly TraceListener infoListener;
@@ -27,14 +28,17 @@ namespace Opus.Logging
         {
             get
             {
-                if (logInstance == null)
+                lock (instanceLock)
                 {
-                    // A first log call before any InitializeLogger builds a default instance with
-                    // an empty prefix, so its files are named like "_20240101_120000_Short.log".
-                    // This lazy creation is not synchronized across threads.
-                    logInstance = new Logger(string.Empty);
+                    if (logInstance == null)
+                    {
+                        // A first log call before any InitializeLogger builds a default instance
+                        // with an empty prefix, so its files are named like
+                        // "_20240101_120000_Short.log". The lock lets only one thread build it.
+                        logInstance = new Logger(string.Empty);
+                    }
+                    return logInstance;
                 }
-                return logInstance;
             }
         }
 
@@ -268,8 +272,8 @@ namespace Opus.Logging
         #region IDisposable Support
         private bool disposedValue = false;
         /// <summary>
-        /// Guarded by disposedValue, so a second call does nothing. The listeners are disposed
-        /// before the writer.
+        /// Guarded by disposedValue, so a second call does nothing. The writer is disposed first,
+        /// so that it drains its asynchronous queues into the listeners before they close.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -277,9 +281,9 @@ namespace Opus.Logging
             {
                 if (disposing)
                 {
+                    defaultWriter.Dispose();
                     infoListener.Dispose();
                     debugListener.Dispose();
-                    defaultWriter.Dispose();
                 }
                 disposedValue = true;
             }
