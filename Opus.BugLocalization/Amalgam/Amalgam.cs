@@ -87,9 +87,8 @@ namespace Opus.BugLocalization.Amalgam
         {
             get
             {
-                Commit commit = this;
                 // Without file information the result is false, and FileList is not enumerated.
-                if (commit.HasFileInfo)
+                if (this.HasFileInfo)
                 {
                     // True when at least one listed path passes the C# file filter.
                     return Enumerable.Count<string>(this.FileList, new Func<string, bool>(new SourceFileSelection.CSharpFileFilter().Invoke)) > 0;
@@ -491,12 +490,11 @@ namespace Opus.BugLocalization.Amalgam
 
         public FSharpList<IDocument> partsFromFile(SourceFile f)
         {
-            var @this = this;
             // In mixed mode, selectedConstructs is ignored and the four merged documents from
             // mixedPartsFromFile are returned instead.
-            if (@this.isMixedMode)
+            if (this.isMixedMode)
             {
-                return @this.mixedPartsFromFile(f);
+                return this.mixedPartsFromFile(f);
             }
             else
             {
@@ -504,89 +502,53 @@ namespace Opus.BugLocalization.Amalgam
                 // the reverse order of these checks: class names come first and variable names
                 // come last. A selection of None gives an empty list.
                 FSharpList<IDocument> parts = FSharpList<IDocument>.Empty;
-                if (@this.selectedConstructs.HasFlag(ConstructType.VariableNames))
+                if (this.selectedConstructs.HasFlag(ConstructType.VariableNames))
                 {
                     parts = FSharpList<IDocument>.Cons(f.VariableNameDocument, parts);
                 }
-                else
-                {
-                }
-                if (@this.selectedConstructs.HasFlag(ConstructType.StructNames))
+                if (this.selectedConstructs.HasFlag(ConstructType.StructNames))
                 {
                     parts = FSharpList<IDocument>.Cons(f.StructNameDocument, parts);
                 }
-                else
-                {
-                }
-                if (@this.selectedConstructs.HasFlag(ConstructType.StringLiterals))
+                if (this.selectedConstructs.HasFlag(ConstructType.StringLiterals))
                 {
                     parts = FSharpList<IDocument>.Cons(f.StringLiteralDocument, parts);
                 }
-                else
-                {
-                }
-                if (@this.selectedConstructs.HasFlag(ConstructType.PropertyNames))
+                if (this.selectedConstructs.HasFlag(ConstructType.PropertyNames))
                 {
                     parts = FSharpList<IDocument>.Cons(f.PropertyNameDocument, parts);
                 }
-                else
-                {
-                }
-                if (@this.selectedConstructs.HasFlag(ConstructType.ParameterNames))
+                if (this.selectedConstructs.HasFlag(ConstructType.ParameterNames))
                 {
                     parts = FSharpList<IDocument>.Cons(f.ParameterNameDocument, parts);
                 }
-                else
-                {
-                }
-                if (@this.selectedConstructs.HasFlag(ConstructType.NamespaceNames))
+                if (this.selectedConstructs.HasFlag(ConstructType.NamespaceNames))
                 {
                     parts = FSharpList<IDocument>.Cons(f.NamespaceNameDocument, parts);
                 }
-                else
-                {
-                }
-                if (@this.selectedConstructs.HasFlag(ConstructType.MethodNames))
+                if (this.selectedConstructs.HasFlag(ConstructType.MethodNames))
                 {
                     parts = FSharpList<IDocument>.Cons(f.MethodNameDocument, parts);
                 }
-                else
-                {
-                }
-                if (@this.selectedConstructs.HasFlag(ConstructType.InterfaceNames))
+                if (this.selectedConstructs.HasFlag(ConstructType.InterfaceNames))
                 {
                     parts = FSharpList<IDocument>.Cons(f.InterfaceNameDocument, parts);
                 }
-                else
-                {
-                }
-                if (@this.selectedConstructs.HasFlag(ConstructType.FieldNames))
+                if (this.selectedConstructs.HasFlag(ConstructType.FieldNames))
                 {
                     parts = FSharpList<IDocument>.Cons(f.FieldNameDocument, parts);
                 }
-                else
-                {
-                }
-                if (@this.selectedConstructs.HasFlag(ConstructType.EnumNames))
+                if (this.selectedConstructs.HasFlag(ConstructType.EnumNames))
                 {
                     parts = FSharpList<IDocument>.Cons(f.EnumNameDocument, parts);
                 }
-                else
-                {
-                }
-                if (@this.selectedConstructs.HasFlag(ConstructType.Comments))
+                if (this.selectedConstructs.HasFlag(ConstructType.Comments))
                 {
                     parts = FSharpList<IDocument>.Cons(f.CommentDocument, parts);
                 }
-                else
-                {
-                }
-                if (@this.selectedConstructs.HasFlag(ConstructType.ClassNames))
+                if (this.selectedConstructs.HasFlag(ConstructType.ClassNames))
                 {
                     parts = FSharpList<IDocument>.Cons(f.ClassNameDocument, parts);
-                }
-                else
-                {
                 }
                 return parts;
             }
@@ -596,7 +558,7 @@ namespace Opus.BugLocalization.Amalgam
         {
             // The capacity is preset to the number of distinct terms, because exactly one entry is
             // written for each of them.
-            IDictionary<string, int> termCounts = (IDictionary<string, int>)new Dictionary<string, int>(doc.DistinctTermCount);
+            IDictionary<string, int> termCounts = new Dictionary<string, int>(doc.DistinctTermCount);
             FSharpSet<string> distinctTerms = doc.DistinctTerms;
             // Each distinct term is stored once, with its number of occurrences in doc.
             SeqModule.Iterate<string>(new TermFunctions.TermCountFiller(doc, termCounts), distinctTerms);
@@ -608,49 +570,47 @@ namespace Opus.BugLocalization.Amalgam
             // The new dictionary is built from terms2, so neither input is changed. Each entry of
             // terms1 is then added into it. For example, {a:2} merged with {a:1, b:3} gives {a:3,
             // b:3}.
-            IDictionary<string, int> mergedTerms = (IDictionary<string, int>)new Dictionary<string, int>(terms2);
+            IDictionary<string, int> mergedTerms = new Dictionary<string, int>(terms2);
             SeqModule.Iterate<KeyValuePair<string, int>>(new TermFunctions.TermCountMerger(mergedTerms), terms1);
             return mergedTerms;
         }
 
         internal FSharpList<IDocument> mixedPartsFromFile(SourceFile f)
         {
-            var @this = this;
-
-            IDictionary<string, int> classNameCount = @this.termCountFromDocument(f.ClassNameDocument);
-            IDictionary<string, int> enumNameCount = @this.termCountFromDocument(f.EnumNameDocument);
-            IDictionary<string, int> interfaceNameCount = @this.termCountFromDocument(f.InterfaceNameDocument);
-            IDictionary<string, int> namespaceNameCount = @this.termCountFromDocument(f.NamespaceNameDocument);
-            IDictionary<string, int> structNameCount = @this.termCountFromDocument(f.StructNameDocument);
+            IDictionary<string, int> classNameCount = this.termCountFromDocument(f.ClassNameDocument);
+            IDictionary<string, int> enumNameCount = this.termCountFromDocument(f.EnumNameDocument);
+            IDictionary<string, int> interfaceNameCount = this.termCountFromDocument(f.InterfaceNameDocument);
+            IDictionary<string, int> namespaceNameCount = this.termCountFromDocument(f.NamespaceNameDocument);
+            IDictionary<string, int> structNameCount = this.termCountFromDocument(f.StructNameDocument);
             // Merging only adds counts, so the order of these merges does not change the result. A
             // term that appears in several type-name documents ends up with the sum of its counts.
-            IDictionary<string, int> namespaceAndStructNames = @this.merge(namespaceNameCount, structNameCount);
-            IDictionary<string, int> withInterfaceNames = @this.merge(interfaceNameCount, namespaceAndStructNames);
-            IDictionary<string, int> withEnumNames = @this.merge(enumNameCount, withInterfaceNames);
-            IDictionary<string, int> typeNames = @this.merge(classNameCount, withEnumNames);
+            IDictionary<string, int> namespaceAndStructNames = this.merge(namespaceNameCount, structNameCount);
+            IDictionary<string, int> withInterfaceNames = this.merge(interfaceNameCount, namespaceAndStructNames);
+            IDictionary<string, int> withEnumNames = this.merge(enumNameCount, withInterfaceNames);
+            IDictionary<string, int> typeNames = this.merge(classNameCount, withEnumNames);
             // The "#ClassNames" document holds class, enum, interface, namespace and struct names
             // together. Only the document name uses the word "ClassNames".
-            IDocument typeNamesDoc = (IDocument)new Document(f.FilePath + "#ClassNames", typeNames);
+            IDocument typeNamesDoc = new Document(f.FilePath + "#ClassNames", typeNames);
 
             // Method names are passed on as they are, without re-counting, because no other kind
             // is merged into them.
             IDocument methodNamesDoc = f.MethodNameDocument;
 
-            IDictionary<string, int> fieldNameCount = @this.termCountFromDocument(f.FieldNameDocument);
-            IDictionary<string, int> paramNameCount = @this.termCountFromDocument(f.ParameterNameDocument);
-            IDictionary<string, int> propNameCount = @this.termCountFromDocument(f.PropertyNameDocument);
-            IDictionary<string, int> varNameCount = @this.termCountFromDocument(f.VariableNameDocument);
-            IDictionary<string, int> propAndVarNames = @this.merge(propNameCount, varNameCount);
-            IDictionary<string, int> withParamNames = @this.merge(paramNameCount, propAndVarNames);
-            IDictionary<string, int> variableNames = @this.merge(fieldNameCount, withParamNames);
+            IDictionary<string, int> fieldNameCount = this.termCountFromDocument(f.FieldNameDocument);
+            IDictionary<string, int> paramNameCount = this.termCountFromDocument(f.ParameterNameDocument);
+            IDictionary<string, int> propNameCount = this.termCountFromDocument(f.PropertyNameDocument);
+            IDictionary<string, int> varNameCount = this.termCountFromDocument(f.VariableNameDocument);
+            IDictionary<string, int> propAndVarNames = this.merge(propNameCount, varNameCount);
+            IDictionary<string, int> withParamNames = this.merge(paramNameCount, propAndVarNames);
+            IDictionary<string, int> variableNames = this.merge(fieldNameCount, withParamNames);
             // Field, parameter, property and variable names all go into one document.
-            IDocument variableNamesDoc = (IDocument)new Document(f.FilePath + "#VariableNames", variableNames);
+            IDocument variableNamesDoc = new Document(f.FilePath + "#VariableNames", variableNames);
 
-            IDictionary<string, int> commentsCount = @this.termCountFromDocument(f.CommentDocument);
-            IDictionary<string, int> literalsCount = @this.termCountFromDocument(f.StringLiteralDocument);
-            IDictionary<string, int> commentsAndLiteralsCount = @this.merge(commentsCount, literalsCount);
+            IDictionary<string, int> commentsCount = this.termCountFromDocument(f.CommentDocument);
+            IDictionary<string, int> literalsCount = this.termCountFromDocument(f.StringLiteralDocument);
+            IDictionary<string, int> commentsAndLiteralsCount = this.merge(commentsCount, literalsCount);
             // Comments and string literals are combined into one free-text document.
-            IDocument commentsAndLiterals = (IDocument)new Document(f.FilePath + "#Comments", commentsAndLiteralsCount);
+            IDocument commentsAndLiterals = new Document(f.FilePath + "#Comments", commentsAndLiteralsCount);
 
             // Mixed mode always returns exactly four documents, in this order: type names, method
             // names, variable-like names, comments and literals. Any code that pairs results by
@@ -667,14 +627,14 @@ namespace Opus.BugLocalization.Functions
         [Serializable]
         internal class AppendPartsFunction : OptimizedClosures.FSharpFunc<IEnumerable<IDocument>, SourceFile, IEnumerable<IDocument>> {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public StructureComponent @this;
+            public StructureComponent structureComponent;
 
             public override IEnumerable<IDocument> Invoke(IEnumerable<IDocument> acc, SourceFile elem)
             {
                 // Append is lazy, so each file's parts are produced only when the combined
                 // sequence is enumerated. Folding over many files builds a chain of nested
                 // appends.
-                return SeqModule.Append<IDocument>(acc, this.@this.documentSplitter.partsFromFile(elem));
+                return SeqModule.Append<IDocument>(acc, this.structureComponent.documentSplitter.partsFromFile(elem));
             }
         }
 
@@ -1017,9 +977,8 @@ namespace Opus.BugLocalization.Functions
 
             public override Unit Invoke(KeyValuePair<string, int> t)
             {
-                var tupledArg = new Tuple<string, int>(t.Key, t.Value);
-                var key = tupledArg.Item1;
-                var value = tupledArg.Item2;
+                var key = t.Key;
+                var value = t.Value;
 
                 if (this.mergedTerms.ContainsKey(key))
                 {
@@ -1058,13 +1017,12 @@ namespace Opus.BugLocalization.Amalgam
         {
             // The older report's full term document is compared to the query, not just its summary
             // or description.
-            IDocument all_terms = otherBug.allTerms;
             // The similarity is divided by the number of files the fix touched, so a report whose
             // fix spans many files counts for less. For example, a similarity of 0.6 with three
             // fixed files scores 0.2. The count is an int, so this is double divided by int. With
             // zero fixed files the result is positive infinity, or NaN when the similarity is also
             // 0.
-            return corpus.Similarity(all_terms, query) / Enumerable.Count<string>(otherBug.FixedFileList);
+            return corpus.Similarity(otherBug.allTerms, query) / Enumerable.Count<string>(otherBug.FixedFileList);
         }
 
         /// <summary>

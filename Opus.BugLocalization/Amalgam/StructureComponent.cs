@@ -51,7 +51,7 @@ namespace Opus.BugLocalization.Amalgam
         public StructureComponent(IEnumerable<SourceFile> files, ConstructType constructs, bool mixedMode, IList<double> partWeights)
         {
             this.documentSplitter = new DocumentSplitter { selectedConstructs = constructs, isMixedMode = mixedMode };
-            IEnumerable<IDocument> parts = SeqModule.Fold<SourceFile, IEnumerable<IDocument>>(new SequenceClosures.AppendPartsFunction { @this = this }, SeqModule.Empty<IDocument>(), files);
+            IEnumerable<IDocument> parts = SeqModule.Fold<SourceFile, IEnumerable<IDocument>>(new SequenceClosures.AppendPartsFunction { structureComponent = this }, SeqModule.Empty<IDocument>(), files);
             this.corpus = new Corpus(parts);
             this.partWeights = partWeights.Count == 0
                 ? ListModule.OfSeq<double>(new SequenceClosures.RangeWeightSequence(0, null, 0, 0.0))

@@ -77,9 +77,9 @@ namespace Opus.BugLocalization.Amalgam
         {
             public BugReport TargetReport;
 
-            public BeforeReportFilter(BugReport TargetReport)
+            public BeforeReportFilter(BugReport targetReport)
             {
-                this.TargetReport = TargetReport;
+                this.TargetReport = targetReport;
             }
 
             /// <summary>
@@ -142,9 +142,9 @@ namespace Opus.BugLocalization.Amalgam
         {
             public string FilePath;
 
-            public TouchesFileFilter(string FilePath)
+            public TouchesFileFilter(string filePath)
             {
-                this.FilePath = FilePath;
+                this.FilePath = filePath;
             }
 
             internal bool Invoke(Commit arg)
