@@ -89,11 +89,10 @@ namespace Opus.Text
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
       [DebuggerNonUserCode]
       public int Tag { [DebuggerNonUserCode] get {  int _tag;
-        Letter letter1 = this;
-        if(letter1 is Letter.Cons) {
+        if(this is Letter.Cons) {
           _tag = 2;
         } else {
-          _tag = letter1 is Letter.Vow ? 1 : 0;
+          _tag = this is Letter.Vow ? 1 : 0;
         }
         return _tag;
       } }
@@ -121,23 +120,20 @@ namespace Opus.Text
         } else if(obj == null) {
           return 1;
         } else {
-          Letter letter1 = this;
           int _tag;
-          if(letter1 is Letter.Cons) {
+          if(this is Letter.Cons) {
             _tag = 2;
           } else { 
-            _tag = letter1 is Letter.Vow ? 1 : 0;
+            _tag = this is Letter.Vow ? 1 : 0;
           }
-          Letter letter2 = obj;
           int tag;
-          if(letter2 is Letter.Cons) {
+          if(obj is Letter.Cons) {
             tag = 2;
           } else { 
-            tag = letter2 is Letter.Vow ? 1 : 0;
+            tag = obj is Letter.Vow ? 1 : 0;
           }
           if(_tag == tag) {
-            Letter letter3 = this;
-            if(letter3 is Letter.Vow) {
+            if(this is Letter.Vow) {
               Letter.Vow item_1 = (Letter.Vow) this;
               Letter.Vow item_2 = (Letter.Vow) obj;
               char _item_12 = item_1.item;
@@ -149,7 +145,7 @@ namespace Opus.Text
               } else {
                 return 0;
               }
-            } else if(letter3 is Letter.Cons) {
+            } else if(this is Letter.Cons) {
               Letter.Cons item_1 = (Letter.Cons) this;
               Letter.Cons item_2 = (Letter.Cons) obj;
               char _item_12 = item_1.item;
@@ -191,12 +187,11 @@ namespace Opus.Text
         } else if(letter1 == null) {
           return 1;
         } else {
-          Letter letter2 = this;
           int tag1;
-          if(letter2 is Letter.Cons) {
+          if(this is Letter.Cons) {
             tag1 = 2;
           } else {
-            tag1 = letter2 is Letter.Vow ? 1 : 0;
+            tag1 = this is Letter.Vow ? 1 : 0;
           }
           int tag2;
           if(letter1 is Letter.Cons) {
@@ -205,8 +200,7 @@ namespace Opus.Text
             tag2 = letter1 is Letter.Vow ? 1 : 0;
           }
           if(tag1 == tag2) {
-            Letter letter3 = this;
-            if(letter3 is Letter.Vow) {
+            if(this is Letter.Vow) {
               Letter.Vow item_1 = (Letter.Vow) this;
               Letter.Vow item_2 = (Letter.Vow) letter1;
               char _item_1 = item_1.item;
@@ -218,7 +212,7 @@ namespace Opus.Text
               } else {
                 return 0;
               }
-            } else if(letter3 is Letter.Cons) {
+            } else if(this is Letter.Cons) {
               Letter.Cons item_1 = (Letter.Cons) this;
               Letter.Cons item_2 = (Letter.Cons) letter1;
               char _item_1 = item_1.item;
@@ -278,27 +272,24 @@ namespace Opus.Text
         if(this != null) {
           Letter letter1 = obj as Letter;
           if(letter1 != null) {
-            Letter letter2 = this;
             int tag1;
-            if(letter2 is Letter.Cons) {
+            if(this is Letter.Cons) {
               tag1 = 2;
             } else {
-              tag1 = letter2 is Letter.Vow ? 1 : 0;
+              tag1 = this is Letter.Vow ? 1 : 0;
             }
-            Letter letter3 = letter1;
             int tag2;
-            if(letter3 is Letter.Cons) {
+            if(letter1 is Letter.Cons) {
               tag2 = 2;
             } else {
-              tag2 = letter3 is Letter.Vow ? 1 : 0;
+              tag2 = letter1 is Letter.Vow ? 1 : 0;
             }
             if(tag1 == tag2) {
-              Letter letter4 = this;
-              if(letter4 is Letter.Vow) {
+              if(this is Letter.Vow) {
                 Letter.Vow item1 = (Letter.Vow) this;
                 Letter.Vow item2 = (Letter.Vow) letter1;
                 return item1.item == item2.item;
-              } else if(letter4 is Letter.Cons) {
+              } else if(this is Letter.Cons) {
                 Letter.Cons item1 = (Letter.Cons) this;
                 Letter.Cons item2 = (Letter.Cons) letter1;
                 return item1.item == item2.item;
@@ -332,27 +323,24 @@ namespace Opus.Text
         } else if(obj == null) {
           return false;
         } else {
-          Letter letter1 = this;
           int tag1;
-          if(letter1 is Letter.Cons) {
+          if(this is Letter.Cons) {
             tag1 = 2;
           } else {
-            tag1 = letter1 is Letter.Vow ? 1 : 0;
+            tag1 = this is Letter.Vow ? 1 : 0;
           }
-          Letter letter2 = obj;
           int tag2;
-          if(letter2 is Letter.Cons) {
+          if(obj is Letter.Cons) {
             tag2 = 2;
           } else {
-            tag2 = letter2 is Letter.Vow ? 1 : 0;
+            tag2 = obj is Letter.Vow ? 1 : 0;
           }
           if(tag1 == tag2) {
-            Letter letter3 = this;
-            if(letter3 is Letter.Vow) {
+            if(this is Letter.Vow) {
               Letter.Vow item1 = (Letter.Vow) this;
               Letter.Vow item2 = (Letter.Vow) obj;
               return item1.item == item2.item;
-            } else if(letter3 is Letter.Cons) {
+            } else if(this is Letter.Cons) {
               Letter.Cons item1 = (Letter.Cons) this;
               Letter.Cons item2 = (Letter.Cons) obj;
               return item1.item == item2.item;
@@ -497,9 +485,9 @@ namespace Opus.Text
       return PorterStemmer.CountVowelConsonantPairs(PorterStemmer.categoriseWord(word), Letter.EmptyLetter, 0);
     }
 
-    internal static FSharpFunc<char, Unit> CategoriseLetterAt(IEnumerable<char> w, FSharpRef<IEnumerable<Letter>> categorised, int i, char isLetter, Unit unitVar)
+    internal static FSharpFunc<char, Unit> CategoriseLetterAt(IEnumerable<char> w, FSharpRef<IEnumerable<Letter>> categorised, int i, char c, Unit unitVar)
     {
-      if(isLetter == 'y' || isLetter == 'Y') {
+      if(c == 'y' || c == 'Y') {
         // The category of the previous character is taken from the raw character, not from its
         // earlier classification, so a 'y' before this one still counts as a consonant here.
         char previousChar = SeqModule.Item<char>(i - 1, w);
@@ -509,15 +497,15 @@ namespace Opus.Text
         if(previousCategory is FSharpChoice<char, char>.Choice2Of2) {
           // Every append builds a fresh lazy sequence over the old one, so categorising a word of
           // n letters costs about n squared steps when the result is walked.
-          categorised.contents = SeqModule.Append<Letter>(categorised.contents, (FSharpList<Letter>.Cons(Letter.NewCons(isLetter), FSharpList<Letter>.Empty)));
+          categorised.contents = SeqModule.Append<Letter>(categorised.contents, (FSharpList<Letter>.Cons(Letter.NewCons(c), FSharpList<Letter>.Empty)));
           return new ConsonantAfterVowelStep();
         }
-        categorised.contents = SeqModule.Append<Letter>(categorised.contents, (FSharpList<Letter>.Cons(Letter.NewVow(isLetter), FSharpList<Letter>.Empty)));
+        categorised.contents = SeqModule.Append<Letter>(categorised.contents, (FSharpList<Letter>.Cons(Letter.NewVow(c), FSharpList<Letter>.Empty)));
         return new YAsVowelStep();
       }
       // Every other non-vowel character, including digits and punctuation, is stored as a
       // consonant.
-      categorised.contents = SeqModule.Append<Letter>(categorised.contents, (FSharpList<Letter>.Cons(Letter.NewCons(isLetter), FSharpList<Letter>.Empty)));
+      categorised.contents = SeqModule.Append<Letter>(categorised.contents, (FSharpList<Letter>.Cons(Letter.NewCons(c), FSharpList<Letter>.Empty)));
       return new ConsonantStep();
     }
 
@@ -614,20 +602,20 @@ namespace Opus.Text
       {
         // Reads the character again by index from the source sequence, which enumerates it from
         // the start for every position.
-        char isLetter = SeqModule.Item<char>(i, Source);
-        FSharpChoice<char, char> categoriseChar = PorterStemmer.categoriseChar(isLetter);
-        if(categoriseChar is FSharpChoice<char, char>.Choice2Of2) {
-          char item = ((FSharpChoice<char, char>.Choice2Of2) categoriseChar).Item;
+        char c = SeqModule.Item<char>(i, Source);
+        FSharpChoice<char, char> category = PorterStemmer.categoriseChar(c);
+        if(category is FSharpChoice<char, char>.Choice2Of2) {
+          char item = ((FSharpChoice<char, char>.Choice2Of2) category).Item;
           categorised.contents = SeqModule.Append<Letter>(categorised.contents, (FSharpList<Letter>.Cons( Letter.NewVow(item), FSharpList<Letter>.Empty)));
           return new VowelCategoryStep();
         } else {
           // A first letter that is not a vowel is always a consonant, even a leading 'y', as in
           // "yes".
           if(i == 0) {
-            categorised.contents = SeqModule.Append<Letter>(categorised.contents, (FSharpList<Letter>.Cons(Letter.NewCons(isLetter), FSharpList<Letter>.Empty)));
+            categorised.contents = SeqModule.Append<Letter>(categorised.contents, (FSharpList<Letter>.Cons(Letter.NewCons(c), FSharpList<Letter>.Empty)));
             return new FirstConsonantStep();
           } else {
-            return PorterStemmer.CategoriseLetterAt(Source, categorised, i, isLetter, null);
+            return PorterStemmer.CategoriseLetterAt(Source, categorised, i, c, null);
           }
         }
       }
@@ -651,22 +639,14 @@ namespace Opus.Text
             // Only a consonant directly after a vowel scores; runs of vowels or of consonants add
             // nothing more.
             if(curLetter is Letter.Cons) {
-              IEnumerable<Letter> tupledArg = SeqModule.Skip<Letter>(1, curWord);
-              Letter tupledArg_1 = curLetter;
-              int tupledArg_2 = curScore + 1;
-              previousLetter = tupledArg_1;
-              curScore = tupledArg_2;
-              curWord = tupledArg;
+              previousLetter = curLetter;
+              curScore = curScore + 1;
+              curWord = SeqModule.Skip<Letter>(1, curWord);
               continue;
             }
           }
-          { IEnumerable<Letter> tupledArg = SeqModule.Skip<Letter>(1, curWord);
-            Letter tupledArg_1 = curLetter;
-            int tupledArg_2 = curScore;
-            previousLetter = tupledArg_1;
-            curScore = tupledArg_2;
-            curWord = tupledArg;
-          }
+          previousLetter = curLetter;
+          curWord = SeqModule.Skip<Letter>(1, curWord);
         }
       }
     }
@@ -693,8 +673,7 @@ namespace Opus.Text
       if(string.IsNullOrEmpty(s)) {
         return false;
       } else {
-        IEnumerable<Letter> categoriseWord = PorterStemmer.categoriseWord(s);
-        return PorterStemmer.ContainsVowel(categoriseWord);
+        return PorterStemmer.ContainsVowel(PorterStemmer.categoriseWord(s));
       }
     }
 
@@ -707,18 +686,16 @@ namespace Opus.Text
       if(string.IsNullOrEmpty(word)) {
         return false;
       } else {
-        IEnumerable<Letter> categoriseWord = PorterStemmer.categoriseWord(word);
-        int len = SeqModule.Length<Letter>(categoriseWord);
-        Letter letter1 = SeqModule.Item<Letter>(len - 2, categoriseWord);
+        IEnumerable<Letter> letters = PorterStemmer.categoriseWord(word);
+        int len = SeqModule.Length<Letter>(letters);
+        Letter letter1 = SeqModule.Item<Letter>(len - 2, letters);
         if(letter1 is Letter.Cons) {
-          Letter.Cons _letter11 = (Letter.Cons) letter1;
-          char isEmpty = _letter11.Item;
-          Letter letter2 = SeqModule.Item<Letter>(len - 1, categoriseWord);
+          char item1 = ((Letter.Cons) letter1).Item;
+          Letter letter2 = SeqModule.Item<Letter>(len - 1, letters);
           if(letter2 is Letter.Cons) {
-            Letter.Cons _letter21 = (Letter.Cons) letter2;
             // Both letters are consonants by category, so "yy" after a vowel counts only if both
             // were classed as consonants.
-            if(isEmpty == _letter21.Item) {
+            if(item1 == ((Letter.Cons) letter2).Item) {
               return true;
             } else {
               return false;
@@ -741,20 +718,19 @@ namespace Opus.Text
       if(string.IsNullOrEmpty(word)) {
         return false;
       } else {
-        IEnumerable<Letter> categoriseWord = PorterStemmer.categoriseWord(word);
-        int length = SeqModule.Length<Letter>(categoriseWord);
+        IEnumerable<Letter> letters = PorterStemmer.categoriseWord(word);
+        int length = SeqModule.Length<Letter>(letters);
         if(length < 3) {
           return false;
         } else {
           int len = length - 1;
           // len is the index of the last letter, so the three letters checked are at len - 2, len
           // - 1 and len.
-          if(SeqModule.Item<Letter>(len - 2, categoriseWord) is Letter.Cons) {
-            if(SeqModule.Item<Letter>(len - 1, categoriseWord) is Letter.Vow) {
-              Letter letter = SeqModule.Item<Letter>(len, categoriseWord);
+          if(SeqModule.Item<Letter>(len - 2, letters) is Letter.Cons) {
+            if(SeqModule.Item<Letter>(len - 1, letters) is Letter.Vow) {
+              Letter letter = SeqModule.Item<Letter>(len, letters);
               if(letter is Letter.Cons) {
-                Letter.Cons _letter = (Letter.Cons)letter;
-                char item = _letter.Item;
+                char item = ((Letter.Cons)letter).Item;
                 if(item == 'w') {
                   return false;
                 } else { 
