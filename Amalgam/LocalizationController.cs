@@ -73,9 +73,9 @@ namespace Amalgam
             {
                 // Any name containing "test" in any case is dropped, including names where it is
                 // only part of a word. The query is lazy and is re-run on each enumeration.
-                var testFiles = sourceFileData.Files.Where(f => !f.Name.ToLower().Contains("test"));
-                filteredFiles = testFiles;
-                Logger.LogInfo("Discarded {0} test files.", sourceFileData.Files.Count - testFiles.Count());
+                var nonTestFiles = sourceFileData.Files.Where(f => !f.Name.ToLower().Contains("test"));
+                filteredFiles = nonTestFiles;
+                Logger.LogInfo("Discarded {0} test files.", sourceFileData.Files.Count - nonTestFiles.Count());
             }
 
             var files = filteredFiles.Select(f => new SourceFile(
@@ -287,8 +287,7 @@ namespace Amalgam
                     }
                     else
                     {
-                        var correspondingBugs = new HashSet<BugReport> { theBug };
-                        this.correspondingBugs.Add(correspondingCommit, correspondingBugs);
+                        this.correspondingBugs.Add(correspondingCommit, new HashSet<BugReport> { theBug });
                     }
 
                     this.bugReports.Add(theBug);

@@ -32,7 +32,7 @@ namespace Amalgam.Evaluation
 				if (fixedFiles.Contains(file))
 				{
 					relevantFilesFound++;
-					var precision = (double)relevantFilesFound / (double)fileNumber;
+					var precision = (double)relevantFilesFound / fileNumber;
 					precisionSum = precisionSum + precision;
 				}
 			}
