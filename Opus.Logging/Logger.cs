@@ -238,7 +238,7 @@ namespace Opus.Logging
             {
                 // Braces in msg are format placeholders, so a literal brace in a message must be
                 // doubled, or string.Format throws.
-                string str = string.Format(msg, args);
+                string message = string.Format(msg, args);
                 // Only these four severities go to the Info category and so to the short file;
                 // Verbose, Start and Stop go only to the complete file.
                 string category = traceEventType == TraceEventType.Critical ||
@@ -249,7 +249,7 @@ namespace Opus.Logging
                         : DEBUG_CATEGORY;
                 // Interlocked keeps entry numbers unique when several threads log at once; the
                 // first entry written gets number 1.
-                defaultWriter.Write(str, category, DEFAULT_PRIORITY, Interlocked.Increment(ref eventId), traceEventType);
+                defaultWriter.Write(message, category, DEFAULT_PRIORITY, Interlocked.Increment(ref eventId), traceEventType);
 
                 if (writeToConsole)
                 {
@@ -257,11 +257,11 @@ namespace Opus.Logging
                     // ordinary output.
                     if (traceEventType == TraceEventType.Critical || traceEventType == TraceEventType.Error || traceEventType == TraceEventType.Warning)
                     {
-                        Console.Error.WriteLine(str);
+                        Console.Error.WriteLine(message);
                     }
                     else
                     {
-                        Console.WriteLine(str);
+                        Console.WriteLine(message);
                     }
                 }
             }
