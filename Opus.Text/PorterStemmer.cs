@@ -120,18 +120,8 @@ namespace Opus.Text
         } else if(obj == null) {
           return 1;
         } else {
-          int _tag;
-          if(this is Letter.Cons) {
-            _tag = 2;
-          } else { 
-            _tag = this is Letter.Vow ? 1 : 0;
-          }
-          int tag;
-          if(obj is Letter.Cons) {
-            tag = 2;
-          } else { 
-            tag = obj is Letter.Vow ? 1 : 0;
-          }
+          int _tag = this.Tag;
+          int tag = obj.Tag;
           if(_tag == tag) {
             if(this is Letter.Vow) {
               Letter.Vow item_1 = (Letter.Vow) this;
@@ -187,18 +177,8 @@ namespace Opus.Text
         } else if(letter1 == null) {
           return 1;
         } else {
-          int tag1;
-          if(this is Letter.Cons) {
-            tag1 = 2;
-          } else {
-            tag1 = this is Letter.Vow ? 1 : 0;
-          }
-          int tag2;
-          if(letter1 is Letter.Cons) {
-            tag2 = 2;
-          } else {
-            tag2 = letter1 is Letter.Vow ? 1 : 0;
-          }
+          int tag1 = this.Tag;
+          int tag2 = letter1.Tag;
           if(tag1 == tag2) {
             if(this is Letter.Vow) {
               Letter.Vow item_1 = (Letter.Vow) this;
@@ -272,18 +252,8 @@ namespace Opus.Text
         if(this != null) {
           Letter letter1 = obj as Letter;
           if(letter1 != null) {
-            int tag1;
-            if(this is Letter.Cons) {
-              tag1 = 2;
-            } else {
-              tag1 = this is Letter.Vow ? 1 : 0;
-            }
-            int tag2;
-            if(letter1 is Letter.Cons) {
-              tag2 = 2;
-            } else {
-              tag2 = letter1 is Letter.Vow ? 1 : 0;
-            }
+            int tag1 = this.Tag;
+            int tag2 = letter1.Tag;
             if(tag1 == tag2) {
               if(this is Letter.Vow) {
                 Letter.Vow item1 = (Letter.Vow) this;
@@ -323,18 +293,8 @@ namespace Opus.Text
         } else if(obj == null) {
           return false;
         } else {
-          int tag1;
-          if(this is Letter.Cons) {
-            tag1 = 2;
-          } else {
-            tag1 = this is Letter.Vow ? 1 : 0;
-          }
-          int tag2;
-          if(obj is Letter.Cons) {
-            tag2 = 2;
-          } else {
-            tag2 = obj is Letter.Vow ? 1 : 0;
-          }
+          int tag1 = this.Tag;
+          int tag2 = obj.Tag;
           if(tag1 == tag2) {
             if(this is Letter.Vow) {
               Letter.Vow item1 = (Letter.Vow) this;
